@@ -1,5 +1,4 @@
 using XForms = Xamarin.Forms;
-using Ralletix.Mobile.Core.Images;
 using Ralletix.Mobile.Shared;
 using System.Reflection;
 using Ralletix.Mobile.Core.Language;

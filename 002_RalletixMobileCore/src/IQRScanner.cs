@@ -1,8 +1,6 @@
 using Ralletix.Mobile.Core.Extensions;
-using Ralletix.Mobile.CustomViews;
 using Xamarin.Forms;
 using ZXing;
-using ZXing.Net.Mobile.Forms;
 
 namespace Ralletix.Mobile.Core
 {

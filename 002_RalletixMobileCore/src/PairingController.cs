@@ -63,15 +63,15 @@ namespace Ralletix.Mobile.Core
 		/// </summary>
 		private string GetErrorCodeString(PairingErrorCode code) {
 			switch(code) {
-				case PairingErrorCode.AppIsNotEnabled: return Strings.PairingError_AppDisabled;
+				case PairingErrorCode.AppDisabled: return Strings.PairingError_AppDisabled;
 				case PairingErrorCode.NoToken: return Strings.PairingError_NoToken;
 				case PairingErrorCode.NoUser: return Strings.PairingError_NoUser;
-				case PairingErrorCode.ServerResponse: return Strings.ThereWasAnErrorWhenContactingTheServer;
+				case PairingErrorCode.ServerError: return Strings.ThereWasAnErrorWhenContactingTheServer;
 				case PairingErrorCode.TokenTimeout: return Strings.PairingError_TokenTimeout;
 				case PairingErrorCode.UserDeleted: return Strings.PairingError_UserDeleted;
 				case PairingErrorCode.UserDisabled: return Strings.PairingError_UserDisabled;
-				case PairingErrorCode.NoPermission: return Strings.PairingError_UserPermission;
-				case PairingErrorCode.IpBlocked: return Strings.IpBlocked;
+				case PairingErrorCode.UserNoPermission: return Strings.PairingError_UserPermission;
+				case PairingErrorCode.IPBlocked: return Strings.IpBlocked;
 				default: return string.Empty;
 			}
 		}
@@ -91,7 +91,7 @@ namespace Ralletix.Mobile.Core
 					if (Settings.HasAccess) {						
 						return new PairingResultDTO() { Success = true };
 					}
-					else if (pairedDTO.ErrorCode != PairingErrorCode.None) {
+					else if (pairedDTO.ErrorCode != PairingErrorCode.NoError) {
 						// An error code from the server wins over any token that came with the
 						// response.
 						return new PairingResultDTO() { Success = false, Message = GetErrorCodeString(pairedDTO.ErrorCode)};
@@ -186,7 +186,7 @@ namespace Ralletix.Mobile.Core
 															+ response.StatusCode + ", " + response.ReasonPhrase);
 					return new PairedDTO()
 					{
-						ErrorCode = PairingErrorCode.ServerResponse
+						ErrorCode = PairingErrorCode.ServerError
 					};
 				}
 			}

@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using ZXing;
 
 using Ralletix.Mobile.Core;
-using Ralletix.Mobile.Core.Enums;
 using Ralletix.Mobile.Core.Extensions;
 using Ralletix.Mobile.Core.Pages;
 using Ralletix.Mobile.Core.DTOs;

@@ -58,7 +58,7 @@ namespace Ralletix.Mobile.Core.Extensions
         /// Returns null for null or empty input, unlike the other helpers which return an empty
         /// string.
         /// </summary>
-        public static string ForceUrl(string str)
+        public static string ForceUrl(this string str)
         {
             if (!string.IsNullOrEmpty(str))
             {
