@@ -2,14 +2,15 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.Gms.Common;
-using Android.Gms.Tasks;
 using Android.Widget;
 using Android.OS;
 using Firebase.Iid;
+using Ralletix.Mobile.Core;
 using Ralletix.Mobile.Core.Extensions;
 using Ralletix.Mobile.Core.Language;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Ralletix.Mobile.App.Droid.NotificationRegistration))]
 namespace Ralletix.Mobile.App.Droid
 {
     public class NotificationRegistration : INotificationRegistration

@@ -12,6 +12,7 @@ using Button = Android.Widget.Button;
 using Color = Android.Graphics.Color;
 using RelativeLayout = Android.Widget.RelativeLayout;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Ralletix.Mobile.App.Droid.QRCodeScanner_Android))]
 namespace Ralletix.Mobile.App.Droid
 {
     public class QRCodeScanner_Android : IQRScanner

@@ -3,7 +3,6 @@ using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Gms.Common;
-using Android.Gms.Tasks;
 using Android.OS;
 using Android.Util;
 using Android.Widget;
@@ -11,8 +10,6 @@ using Firebase.Iid;
 using Firebase.Messaging;
 using Ralletix.Mobile.Core;
 using Ralletix.Mobile.Core.Language;
-using Ralletix.Mobile.Core.Models;
-using Ralletix.Mobile.Core.Services;
 using Ralletix.Mobile.Shared;
 using Xamarin.Forms;
 
