@@ -896,9 +896,8 @@ namespace Ralletix.Mobile.Core
             }
             else
             {
-                // Result is tested as a flag, so any result with the Success bit set counts as a
-                // successful load.
-                if ((args.Result & WebNavigationResult.Success) != 0)
+                // Only a successful load counts; Cancel, Timeout and Failure do not.
+                if (args.Result == WebNavigationResult.Success)
                 {
                     _currentUrl = args.Url;
 
