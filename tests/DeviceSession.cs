@@ -37,6 +37,8 @@ namespace Ralletix.Mobile.Tests
 			return folder;
 		}
 
+		public string AppData { get; private set; }
+
 		public DeviceSession(string appData, string args = "", params (string, string)[] settings)
 		{
 			string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
@@ -46,6 +48,7 @@ namespace Ralletix.Mobile.Tests
 				RedirectStandardOutput = true,
 				UseShellExecute = false
 			};
+			AppData = appData;
 			info.Environment["OAK_APP_DATA"] = appData;
 			foreach (var (name, value) in settings)
 			{
@@ -91,6 +94,37 @@ namespace Ralletix.Mobile.Tests
 			{
 				throw new TimeoutException("'" + text + "' not shown; output after the last match:\n" + _output.ToString().Substring(_mark));
 			}
+		}
+
+		/// <summary>The screen once it shows what the test waits for, or as it is after the time.</summary>
+		public string Screen(Func<string, bool> shows, int seconds = 10)
+		{
+			var until = DateTime.UtcNow.AddSeconds(seconds);
+			while (true)
+			{
+				Send("screen");
+				string seen = WaitFor("\n---- end ----");
+				seen = seen.Substring(seen.LastIndexOf("---- screen ----"));
+				if (shows(seen) || DateTime.UtcNow > until)
+				{
+					return seen;
+				}
+				Thread.Sleep(200);
+			}
+		}
+
+		/// <summary>A new device paired with the tenant by typed code, showing the portal.</summary>
+		public static DeviceSession Paired(string user, string data = null)
+		{
+			var device = new DeviceSession(data ?? NewFolder());
+			device.WaitFor("button: [I can't scan a code]");
+			device.Send("tap I can't scan a code");
+			device.WaitFor("page: ManualPairingPage");
+			device.Send("type 1 oak");
+			device.Send("type 2 " + Tenant.NewPairing(user).Code);
+			device.Send("tap Pair device");
+			device.WaitFor("web: https://oak.tenants.example/ \"Home\"");
+			return device;
 		}
 
 		public bool Exited(int seconds = 10)

@@ -246,7 +246,7 @@ namespace AndroidStub
 					Foreground();
 					break;
 				case "screen":
-					Print("---- screen ----\n" + Screen.Text);
+					Print("---- screen ----\n" + Screen.Text + "\n---- end ----");
 					break;
 				case "quit":
 					Finish(_activity);

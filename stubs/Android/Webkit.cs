@@ -125,12 +125,12 @@ namespace Android.Webkit
 		/// <summary>The user picks a file for the page's file input.</summary>
 		internal void ChooseFile(string path)
 		{
+			Phone.ChosenFile = path;
 			if (!_chromeClient.OnShowFileChooser(this, new UploadCallback(this), new FileInputParams()))
 			{
+				Phone.ChosenFile = null;
 				Phone.Print("file chooser: not available");
-				return;
 			}
-			Phone.ChosenFile = path;
 		}
 
 		private class UploadCallback : IValueCallback

@@ -1,0 +1,60 @@
+using System.IO;
+using Xunit;
+
+namespace Ralletix.Mobile.Tests
+{
+	public class AccessTests
+	{
+		[Fact]
+		public void PairedDeviceRestartsOnLoginPageAndLogsIn()
+		{
+			string data;
+			using (var device = DeviceSession.Paired("ann"))
+			{
+				data = device.AppData;
+				device.Send("quit");
+				device.Exited();
+			}
+			string settings = Path.Combine(data, "settings.txt");
+			File.WriteAllText(settings, File.ReadAllText(settings).Replace("TenantName=Oak", "TenantName=Old"));
+			using (var device = new DeviceSession(data))
+			{
+				device.WaitFor("page: LoginPage");
+				device.WaitFor("button: [Log in to Old]");
+				device.Send("tap Log in to Old");
+				device.WaitFor("label: Checking access...");
+				device.WaitFor("web: https://oak.tenants.example/ \"Home\"");
+				device.Screen(text => File.ReadAllText(settings).Contains("TenantName=Oak"));
+				Assert.Contains("TenantName=Oak", File.ReadAllText(settings));
+			}
+		}
+
+		[Fact]
+		public void UnpairingTellsTheServerWhichThenRefusesTheOldAccess()
+		{
+			string data, copy = DeviceSession.NewFolder();
+			using (var device = DeviceSession.Paired("ann"))
+			{
+				data = device.AppData;
+				device.Send("quit");
+				device.Exited();
+			}
+			File.Copy(Path.Combine(data, "settings.txt"), Path.Combine(copy, "settings.txt"));
+			using (var device = new DeviceSession(data))
+			{
+				device.WaitFor("toolbar: [Unpair]");
+				device.Send("tap Unpair");
+				device.WaitFor("alert: Unpair device:");
+				device.Send("tap OK");
+				device.WaitFor("page: ScanningPairingPage");
+				device.WaitFor("alert: Oak: This device has been unpaired.");
+			}
+			using (var device = new DeviceSession(copy))
+			{
+				device.WaitFor("button: [Log in to Oak]");
+				device.Send("tap Log in to Oak");
+				device.WaitFor("alert: Oak: This device's access to the intranet has been revoked.");
+			}
+		}
+	}
+}
