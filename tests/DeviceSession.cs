@@ -39,6 +39,22 @@ namespace Ralletix.Mobile.Tests
 
 		public string AppData { get; private set; }
 
+		public string Output
+		{
+			get
+			{
+				lock (_output)
+				{
+					return _output.ToString();
+				}
+			}
+		}
+
+		public string DeviceGuid
+		{
+			get { return File.ReadAllLines(Path.Combine(AppData, "settings.txt")).First(l => l.StartsWith("DeviceGuid=")).Substring("DeviceGuid=".Length); }
+		}
+
 		public DeviceSession(string appData, string args = "", params (string, string)[] settings)
 		{
 			string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;

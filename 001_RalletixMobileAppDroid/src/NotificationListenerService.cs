@@ -238,9 +238,10 @@ namespace Ralletix.Mobile.App.Droid
 
                                 summaryNotification.SetContentIntent(pendingIntent);
 
-                                // The summary id comes from the group guid hash, so each new
-                                // message in a group replaces the summary.
-                                notificationManager.Notify(dtoObj.GroupId.GetHashCode(), summaryNotification.Build());
+                                // The summary is posted under tag = group id and id 0, so each
+                                // new message in a group replaces it, the count above leaves it
+                                // out and ReadAllInGroup cancels it.
+                                notificationManager.Notify(dtoObj.GroupId.ToString(), 0, summaryNotification.Build());
                             }
 
 
