@@ -56,5 +56,26 @@ namespace Ralletix.Mobile.Tests
 				device.WaitFor("alert: Oak: This device's access to the intranet has been revoked.");
 			}
 		}
+
+		[Fact]
+		public void UnreachableServerReturnsToLoginPageWithItsMessage()
+		{
+			string data;
+			using (var device = DeviceSession.Paired("ann"))
+			{
+				data = device.AppData;
+				device.Send("quit");
+				device.Exited();
+			}
+			string settings = Path.Combine(data, "settings.txt");
+			File.WriteAllText(settings, File.ReadAllText(settings).Replace("BaseUrl=oak", "BaseUrl=nohost"));
+			using (var device = new DeviceSession(data))
+			{
+				device.WaitFor("button: [Log in to Oak]");
+				device.Send("tap Log in to Oak");
+				string seen = device.WaitFor("alert: Oak: There was an error when contacting the server.");
+				Assert.Contains("page: LoginPage", seen.Substring(seen.LastIndexOf("---- screen ----")));
+			}
+		}
 	}
 }

@@ -59,7 +59,7 @@ namespace Ralletix.Mobile.Core
 		}
 
 		/// <summary>
-		/// Codes without a mapping, including None, produce an empty message.
+		/// Codes without a mapping, including NoError, produce an empty message.
 		/// </summary>
 		private string GetErrorCodeString(PairingErrorCode code) {
 			switch(code) {
