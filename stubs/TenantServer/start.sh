@@ -4,6 +4,8 @@
 # then runs the server in the background (log: $OAK_TENANT_DATA/server.log).
 set -euo pipefail
 cd "$(dirname "$0")"
+command -v curl >/dev/null && command -v openssl >/dev/null && command -v update-ca-certificates >/dev/null \
+	|| { apt-get update -qq && apt-get install -y -qq curl openssl ca-certificates >/dev/null; }
 data=${OAK_TENANT_DATA:-/tmp/oak-tenant}
 mkdir -p "$data"
 
