@@ -44,8 +44,8 @@ namespace Ralletix.Mobile.App.Droid
             Device.BeginInvokeOnMainThread(() =>
             {
                 var notificationManager = (NotificationManager)Forms.Context.GetSystemService(Context.NotificationService);
-                // Cancels only a notification with tag groupId and id 0; posts from the listener
-                // service use no tag, so this depends on how others were posted.
+                // Cancels the group's summary, posted by the listener service under tag groupId
+                // and id 0, which takes the group's notifications with it.
                 notificationManager.Cancel(groupId, 0);
             });
         }
