@@ -1,7 +1,8 @@
 namespace Ralletix.Mobile.App.Droid
 {
 	/// <summary>
-	/// Ids of the resources under Resources/, numbered as aapt numbers them.
+	/// Ids of the resources under Resources/, as aapt numbers them (checked with Debian's aapt on
+	/// the lower-cased copies that the Android build hands it).
 	/// </summary>
 	public partial class Resource
 	{
