@@ -8,13 +8,7 @@ namespace Ralletix.Mobile.Tests
 		[Fact]
 		public void PairedDeviceRestartsOnLoginPageAndLogsIn()
 		{
-			string data;
-			using (var device = DeviceSession.Paired("ann"))
-			{
-				data = device.AppData;
-				device.Send("quit");
-				device.Exited();
-			}
+			string data = DeviceSession.PairedAndClosed("ann");
 			string settings = Path.Combine(data, "settings.txt");
 			File.WriteAllText(settings, File.ReadAllText(settings).Replace("TenantName=Oak", "TenantName=Old"));
 			using (var device = new DeviceSession(data))
@@ -32,13 +26,7 @@ namespace Ralletix.Mobile.Tests
 		[Fact]
 		public void UnpairingTellsTheServerWhichThenRefusesTheOldAccess()
 		{
-			string data, copy = DeviceSession.NewFolder();
-			using (var device = DeviceSession.Paired("ann"))
-			{
-				data = device.AppData;
-				device.Send("quit");
-				device.Exited();
-			}
+			string data = DeviceSession.PairedAndClosed("ann"), copy = DeviceSession.NewFolder();
 			File.Copy(Path.Combine(data, "settings.txt"), Path.Combine(copy, "settings.txt"));
 			using (var device = new DeviceSession(data))
 			{
@@ -60,13 +48,7 @@ namespace Ralletix.Mobile.Tests
 		[Fact]
 		public void UnreachableServerReturnsToLoginPageWithItsMessage()
 		{
-			string data;
-			using (var device = DeviceSession.Paired("ann"))
-			{
-				data = device.AppData;
-				device.Send("quit");
-				device.Exited();
-			}
+			string data = DeviceSession.PairedAndClosed("ann");
 			string settings = Path.Combine(data, "settings.txt");
 			File.WriteAllText(settings, File.ReadAllText(settings).Replace("BaseUrl=oak", "BaseUrl=nohost"));
 			using (var device = new DeviceSession(data))

@@ -143,6 +143,17 @@ namespace Ralletix.Mobile.Tests
 			return device;
 		}
 
+		/// <summary>The storage of a device that was paired and then closed.</summary>
+		public static string PairedAndClosed(string user)
+		{
+			using (var device = Paired(user))
+			{
+				device.Send("quit");
+				device.Exited();
+				return device.AppData;
+			}
+		}
+
 		public bool Exited(int seconds = 10)
 		{
 			return _process.WaitForExit(seconds * 1000);
