@@ -89,12 +89,11 @@ namespace Android.Graphics
 
 	public class Bitmap
 	{
-		public int ResourceId;
 	}
 
 	public static class BitmapFactory
 	{
-		public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) { return new Bitmap { ResourceId = id }; }
+		public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) { return new Bitmap(); }
 	}
 }
 
@@ -141,7 +140,7 @@ namespace Android.Content
 	using Android.OS;
 
 	[Flags]
-	public enum ActivityFlags { ClearTop = 0x04000000, IncludeStoppedPackages = 0x20, NewTask = 0x10000000 }
+	public enum ActivityFlags { ClearTop = 0x04000000, IncludeStoppedPackages = 0x20 }
 
 	public class Context
 	{
@@ -177,12 +176,9 @@ namespace Android.Content
 	public class Intent
 	{
 		public Intent() { }
-		public Intent(string action) { Action = action; }
 		public Intent(Context context, Type type) { Component = type; }
 
-		public string Action { get; set; }
 		public Type Component { get; set; }
-		public ActivityFlags Flags { get; private set; }
 		public Android.Net.Uri Data { get; set; }
 		public Bundle Extras { get; private set; }
 
@@ -191,7 +187,7 @@ namespace Android.Content
 			get { return Data == null ? null : Data.ToString(); }
 		}
 
-		public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+		public Intent AddFlags(ActivityFlags flags) { return this; }
 
 		private Intent Put(string name, object value)
 		{
@@ -215,7 +211,7 @@ namespace Android.Content
 
 		public static Intent CreateChooser(Intent target, string title)
 		{
-			return new Intent("android.intent.action.CHOOSER") { Data = target.Data };
+			return new Intent { Data = target.Data };
 		}
 	}
 }

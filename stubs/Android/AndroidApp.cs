@@ -65,7 +65,6 @@ namespace Android.App
 		public virtual void OnBackPressed() { Finish(); }
 
 		public void Finish() { Phone.Finish(this); }
-		public void RunOnUiThread(Action action) { Looper.Post(action); }
 		public void StartActivityForResult(Intent intent, int requestCode) { Phone.StartActivityForResult(this, intent, requestCode); }
 
 		internal void PerformCreate() { OnCreate(null); }

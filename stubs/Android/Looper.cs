@@ -1,5 +1,5 @@
 // Stand-in for Android's main looper: one main thread with a SynchronizationContext, which
-// RunOnUiThread and Device.BeginInvokeOnMainThread post to.
+// Device.BeginInvokeOnMainThread posts to.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;

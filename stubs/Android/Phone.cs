@@ -231,7 +231,7 @@ namespace AndroidStub
 					}
 					break;
 				case "deeplink":
-					DeliverToActivity(new Intent("android.intent.action.VIEW") { Data = Android.Net.Uri.Parse(rest) });
+					DeliverToActivity(new Intent { Data = Android.Net.Uri.Parse(rest) });
 					break;
 				case "home":
 					if (Resumed)

@@ -45,7 +45,7 @@ namespace Android.Webkit
 
 	internal class FileInputParams : WebChromeClient.FileChooserParams
 	{
-		public override Intent CreateIntent() { return new Intent("android.intent.action.GET_CONTENT"); }
+		public override Intent CreateIntent() { return new Intent(); }
 	}
 
 	public class CookieManager

@@ -11,7 +11,7 @@ namespace Device
 	{
 		public static void Main(string[] args)
 		{
-			var launch = new Intent("android.intent.action.MAIN");
+			var launch = new Intent();
 			for (int i = 0; i + 1 < args.Length; i += 2)
 			{
 				if (args[i] == "--link")
