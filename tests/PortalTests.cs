@@ -14,7 +14,8 @@ namespace Ralletix.Mobile.Tests
 				device.WaitFor("label: Logging you in...");
 				device.WaitFor("web: https://oak.tenants.example/Documents \"Documents\"");
 				device.Send("link Home");
-				device.WaitFor("web: https://oak.tenants.example/ \"Home\"");
+				Assert.Contains("loader", device.WaitFor("web: https://oak.tenants.example/ \"Home\""));
+				Assert.DoesNotContain("loader", device.Screen(text => !text.Contains("loader")));
 				device.Send("back");
 				device.WaitFor("web: https://oak.tenants.example/Documents \"Documents\"");
 				device.Send("link Home");

@@ -711,6 +711,11 @@ namespace Ralletix.Mobile.Core
 
         public void ShowLoading(bool show)
         {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                _loadingWrapper.IsVisible = show;
+                _loadingIndicator.IsRunning = show;
+            });
         }
 
         private void w_Navigating(object sender, WebNavigatingEventArgs e)
