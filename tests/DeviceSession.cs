@@ -130,9 +130,9 @@ namespace Ralletix.Mobile.Tests
 		}
 
 		/// <summary>A new device paired with the tenant by typed code, showing the portal.</summary>
-		public static DeviceSession Paired(string user, string data = null)
+		public static DeviceSession Paired(string user, string data = null, params (string, string)[] settings)
 		{
-			var device = new DeviceSession(data ?? NewFolder());
+			var device = new DeviceSession(data ?? NewFolder(), "", settings);
 			device.WaitFor("button: [I can't scan a code]");
 			device.Send("tap I can't scan a code");
 			device.WaitFor("page: ManualPairingPage");

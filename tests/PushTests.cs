@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace Ralletix.Mobile.Tests
@@ -55,10 +56,11 @@ namespace Ralletix.Mobile.Tests
 				device.WaitFor("page: ScanningPairingPage");
 				device.WaitFor("alert: Oak: This device's access to the intranet has been revoked.");
 			}
-			string data;
+			string data, copy = DeviceSession.NewFolder();
 			using (var device = DeviceSession.Paired("fay"))
 			{
 				data = device.AppData;
+				File.Copy(Path.Combine(data, "settings.txt"), Path.Combine(copy, "settings.txt"));
 				device.Send("home");
 				device.WaitFor("app in background");
 				Notify("device=" + device.DeviceGuid + "&revoke=true");
@@ -66,9 +68,37 @@ namespace Ralletix.Mobile.Tests
 				device.Send("quit");
 				device.Exited();
 			}
+			// The copy never got the message: the server refuses its access all the same.
+			using (var device = new DeviceSession(copy))
+			{
+				device.WaitFor("button: [Log in to Oak]");
+				device.Send("tap Log in to Oak");
+				device.WaitFor("alert: Oak: This device's access to the intranet has been revoked.");
+			}
 			using (var device = new DeviceSession(data))
 			{
 				device.WaitFor("alert: Oak: This device's access to the intranet has been revoked.");
+			}
+		}
+
+		[Fact]
+		public void OrdinaryMessageInTheBackgroundBeforeAndroid5LeavesTheDevicePaired()
+		{
+			string data;
+			using (var device = DeviceSession.Paired("hal", null, ("OAK_DEVICE_SDK", "19")))
+			{
+				data = device.AppData;
+				device.Send("home");
+				device.WaitFor("app in background");
+				Notify("device=" + device.DeviceGuid + "&title=Old&text=Android");
+				device.WaitFor("notification posted: Old | Android");
+				device.Send("quit");
+				device.Exited();
+			}
+			using (var device = new DeviceSession(data, "", ("OAK_DEVICE_SDK", "19")))
+			{
+				device.WaitFor("button: [Log in to Oak]");
+				Assert.DoesNotContain("Unpairing device", device.Output);
 			}
 		}
 

@@ -269,10 +269,6 @@ namespace Ralletix.Mobile.App.Droid
                                 {
                                     isInForeground = true;
                                 }
-                                else
-                                {
-                                    Settings.RevokedFromNotificationNotForeground = true;
-                                }
                             }
 
 
