@@ -12,6 +12,8 @@ namespace Ralletix.Mobile.Tests
 				device.WaitFor("button: [Scan QR code]");
 				device.Send("tap Scan QR code");
 				device.WaitFor("camera: scanning");
+				device.Send("camera " + System.IO.Path.Combine(DeviceSession.Root, "002_RalletixMobileCore/src/Images/logo.png"));
+				device.WaitFor("camera: no code found");
 				device.Send("camera " + Tenant.NewPairing("ann").Qr);
 				device.WaitFor("web: https://oak.tenants.example/ \"Home\"");
 				device.WaitFor("Welcome, ann.");

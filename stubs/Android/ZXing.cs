@@ -57,7 +57,7 @@ namespace ZXing.Mobile
 			_scan?.TrySetResult(result);
 		}
 
-		/// <summary>The camera sees the image file: its code, or null when it shows none.</summary>
+		/// <summary>The camera sees the image file: its code ends the scan; with none it goes on scanning.</summary>
 		internal void See(string path)
 		{
 			var image = ImageResult.FromMemory(File.ReadAllBytes(path), ColorComponents.RedGreenBlueAlpha);
@@ -65,7 +65,12 @@ namespace ZXing.Mobile
 			reader.Options.PossibleFormats = _options?.PossibleFormats;
 			reader.Options.TryHarder = true;
 			var result = reader.Decode(new RGBLuminanceSource(image.Data, image.Width, image.Height, RGBLuminanceSource.BitmapFormat.RGBA32));
-			Phone.Print(result == null ? "camera: no code found" : "camera: read a " + result.BarcodeFormat + " code");
+			if (result == null)
+			{
+				Phone.Print("camera: no code found");
+				return;
+			}
+			Phone.Print("camera: read a " + result.BarcodeFormat + " code");
 			Finish(result);
 		}
 	}
