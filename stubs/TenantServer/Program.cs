@@ -229,6 +229,12 @@ app.MapGet("/Admin/Notify", (string user, string device, string title, string te
 			topic = Constants.NotificationTopics.UserTagPrefix + target.Guid;
 			key = Crypto.PublicKey(target.Rsa);
 		}
+		// A revoke message follows the server revoking that access, as /Pairing/RevokeDeviceAccess does.
+		if (revoke == true)
+		{
+			state.Devices.Where(d => device != null ? d.DeviceId.ToString() == device : d.User == user).ToList().ForEach(d => d.Revoked = true);
+			state.Save();
+		}
 	}
 	var dto = new NotificationDTO
 	{
