@@ -57,14 +57,21 @@ namespace ZXing.Mobile
 			_scan?.TrySetResult(result);
 		}
 
-		/// <summary>The camera sees the image file: its code ends the scan; with none it goes on scanning.</summary>
+		/// <summary>The camera sees the image file: its code, read as a photo or else as a whole printed code, ends the scan; with none it goes on scanning.</summary>
 		internal void See(string path)
 		{
 			var image = ImageResult.FromMemory(File.ReadAllBytes(path), ColorComponents.RedGreenBlueAlpha);
 			var reader = new BarcodeReaderGeneric();
 			reader.Options.PossibleFormats = _options?.PossibleFormats;
 			reader.Options.TryHarder = true;
-			var result = reader.Decode(new RGBLuminanceSource(image.Data, image.Width, image.Height, RGBLuminanceSource.BitmapFormat.RGBA32));
+			var source = new RGBLuminanceSource(image.Data, image.Width, image.Height, RGBLuminanceSource.BitmapFormat.RGBA32);
+			var result = reader.Decode(source);
+			if (result == null)
+			{
+				// One flat image stands for the camera's many frames: read it once more as a whole printed code.
+				reader.Options.PureBarcode = true;
+				result = reader.Decode(source);
+			}
 			if (result == null)
 			{
 				Phone.Print("camera: no code found");
