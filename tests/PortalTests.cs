@@ -28,6 +28,8 @@ namespace Ralletix.Mobile.Tests
 
 				device.Send("link Upload a file");
 				device.WaitFor("file input");
+				device.Send("upload missing.txt");
+				device.WaitFor("file chooser: nothing chosen");
 				device.Send("upload " + typeof(PortalTests).Assembly.Location);
 				device.WaitFor("Received Ralletix.Mobile.Tests.dll");
 

@@ -53,7 +53,7 @@ namespace Ralletix.Mobile.App.Droid
 		protected override void OnCreate(Bundle bundle)
 		{
 			// The splash theme is applied before base.OnCreate so it covers startup; the real
-			// theme is set through the manifest attribute.
+			// theme is set again once the app is loaded.
 			Window.SetSoftInputMode(SoftInput.AdjustResize);
 			SetTheme(Resource.Style.MainTheme_Splash);
 
@@ -76,6 +76,7 @@ namespace Ralletix.Mobile.App.Droid
 
 				_app = new Core.App();
 				LoadApplication(_app);
+				SetTheme(Resource.Style.MainTheme_Base);
 
 				Xamarin.Forms.PlatformConfiguration.AndroidSpecific.Application.UseWindowSoftInputModeAdjust(
 					Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>(),
@@ -133,8 +134,9 @@ namespace Ralletix.Mobile.App.Droid
 		protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
 		{
 			// Only a file chooser result with a pending callback is handled here; everything else
-			// goes back to the base class.
-			if (requestCode != FILECHOOSER_RESULTCODE || mUploadMessage == null || data == null)
+			// goes back to the base class. A cancelled chooser (no data) answers the callback with
+			// null, so the web view can open the chooser again.
+			if (requestCode != FILECHOOSER_RESULTCODE || mUploadMessage == null)
 			{
 				base.OnActivityResult(requestCode, resultCode, data);
 				return;

@@ -63,6 +63,8 @@ namespace Android.Webkit
 		private WebChromeClient _chromeClient = new WebChromeClient();
 		private readonly List<string> _history = new List<string>();
 		private int _generation;
+		// Like Android's, a file input opens no new chooser until the last chooser's callback has been answered.
+		private bool _choosing;
 
 		public WebView(Context context) : base(context) { }
 
@@ -125,9 +127,16 @@ namespace Android.Webkit
 		/// <summary>The user picks a file for the page's file input.</summary>
 		internal void ChooseFile(string path)
 		{
+			if (_choosing)
+			{
+				Phone.Print("file chooser: the page still waits for the last choice");
+				return;
+			}
 			Phone.ChosenFile = path;
+			_choosing = true;
 			if (!_chromeClient.OnShowFileChooser(this, new UploadCallback(this), new FileInputParams()))
 			{
+				_choosing = false;
 				Phone.ChosenFile = null;
 				Phone.Print("file chooser: not available");
 			}
@@ -140,6 +149,7 @@ namespace Android.Webkit
 
 			public void OnReceiveValue(object value)
 			{
+				_view._choosing = false;
 				var files = value as Android.Net.Uri[];
 				if (files == null || files.Length == 0)
 				{
