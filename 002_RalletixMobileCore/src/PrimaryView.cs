@@ -328,7 +328,7 @@ namespace Ralletix.Mobile.Core
 
         public bool IsUserOnLoginPage()
         {
-            return (this.Navigation.ModalStack.Count > 0 && (this.Navigation.ModalStack[0] is LoginPage || this.Navigation.ModalStack[0] is LoginNavigationPage));
+            return (this.Navigation.ModalStack.Count > 0 && (this.Navigation.ModalStack[this.Navigation.ModalStack.Count - 1] is LoginPage || this.Navigation.ModalStack[this.Navigation.ModalStack.Count - 1] is LoginNavigationPage));
         }
 
         public void LoginPageCompleted()
@@ -387,8 +387,7 @@ namespace Ralletix.Mobile.Core
 
                     // The server is told to revoke before the local access is dropped; local
                     // revocation below happens whether or not this call succeeds.
-                    var response = client.PostAsync(url + "/Pairing/RevokeDeviceAccess", content)
-                         .Result;
+                    var response = await client.PostAsync(url + "/Pairing/RevokeDeviceAccess", content);
                     if (!response.IsSuccessStatusCode)
                     {
                         ShowAlertOnMainThread(Ralletix.Mobile.Core.Language.Strings.ThereWasAnErrorWhenContactingTheServer);

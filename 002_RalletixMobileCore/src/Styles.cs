@@ -175,7 +175,7 @@ namespace Ralletix.Mobile.Core
                     new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.Transparent },
                     new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Center },
                     new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand },
-                    new Setter { Property = Entry.PlaceholderColorProperty, Value = Color.Transparent }
+                    new Setter { Property = Entry.PlaceholderColorProperty, Value = Color.Gray }
                 }
             };
         }
